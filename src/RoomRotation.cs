@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class RoomRotation : MonoBehaviour {
+
+  void ResetRotation() {
+    transform.rotation = Quaternion.identity;
+  }
+}
