@@ -62,6 +62,7 @@ public class GameTests {
 
   [Fact]
   public void ResetRebuildsAndChangesLevelNeverBelowOne() {
+    game.player.transform.position = new Vector3(20, 20, 0);
     frames(1);
     var one = layout();
     frames(30);
@@ -117,5 +118,65 @@ public class GameTests {
     Assert.True(ripple);
     frames(20);
     Assert.False(ripple);
+  }
+
+  [Fact]
+  public void PlayerRunsFallsAndJumpsOnlyFromACube() {
+    var body = game.player.GetComponent<Rigidbody>();
+    game.player.transform.position = new Vector3(20, 22, 0);
+    MonoBehaviour.Instantiate(game.cubePrototype, new Vector3(20, 20, 0), Quaternion.identity);
+    frames(1, "Jump", "Horizontal=1");
+    Assert.Equal((4f, true), (body.velocity.x, body.velocity.y < 0));
+    frames(40);
+    Assert.Equal(21, game.player.transform.position.y, 3);
+    Assert.Equal(0, body.velocity.y);
+    frames(1, "Jump");
+    Assert.True(body.velocity.y > 5);
+  }
+
+  [Fact]
+  public void TakingCoinsPlaysTheNextSoundAndARipple() {
+    game.player.transform.position = new Vector3(20, 20, 0);
+    frames(2);
+    foreach (var coin in MonoBehaviour.FindObjectsOfType<CoinCollect>().Take(2)) {
+      int ripples = MonoBehaviour.FindObjectsOfType<ParticleSystem>().Length;
+      coin.transform.position = game.player.transform.position;
+      frames(1);
+      Assert.False(coin.gameObject);
+      Assert.Equal(ripples + 1, MonoBehaviour.FindObjectsOfType<ParticleSystem>().Length);
+    }
+    Assert.Equal((game.coinTotal - 2, 1, 1), (game.coinCount, count("sound: coin1"), count("sound: coin2")));
+  }
+
+  [Fact]
+  public void ClearingALevelKeepsTheBetterTimeAndMovesOn() {
+    var yellow = new Color(1, 1, 0.5f, 1);
+    float clear(int wait) {
+      frames(wait);
+      foreach (var coin in MonoBehaviour.FindObjectsOfType<CoinCollect>()) coin.OnTriggerEnter(game.player.GetComponent<Collider>());
+      frames(1);
+      return game.levelTimer;
+    }
+    float best = clear(180);
+    var shown = DistributeCubes.prettyTime(best);
+    Assert.True(game.cleared && best > 0);
+    Assert.Equal(1, count("sound: lastCoin"));
+    Assert.Contains(MonoBehaviour.FindObjectsOfType<ParticleSystem>(), p => p.gameObject.name == "FinishRipple(Clone)");
+    Assert.Equal((shown, yellow), (game.timerText.text, game.timerText.color));
+    Assert.Equal(("Level 1 - PB: " + shown + " - WR: " + shown, yellow), (game.levelText.text, game.levelText.color));
+    frames(180);
+    Assert.Equal("Level 2", game.levelText.text);
+    frames(1, "Reset", "Horizontal=-1");
+    Assert.True(clear(240) > best);
+    Assert.Equal((best, best), (PlayerPrefs.GetFloat("PB1", 0), PlayerPrefs.GetFloat("WR1", 0)));
+  }
+
+  [Fact]
+  public void ResetPositionPutsThePlayerBackStoppedAndOff() {
+    frames(10, "Horizontal=1");
+    Assert.NotEqual(Vector3.zero, game.player.transform.position);
+    game.player.GetComponent<ProtoMovement>().ResetPosition();
+    var body = game.player.GetComponent<Rigidbody>();
+    Assert.Equal((Vector3.zero, Vector3.zero, false), (game.player.transform.position, body.velocity, game.player.activeSelf));
   }
 }
