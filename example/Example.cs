@@ -3,14 +3,15 @@ using UnityEngine.UI;
 
 // Plays Unity's part: builds the scene a Unity scene would hold and runs frames from standard input.
 public static class Example {
-  public static DistributeCubes Build() {
+  public static DistributeCubes Build(string address = "http://127.0.0.1:5080/") {
     Engine.Clear();
     new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
     var room = new GameObject("Room");
     var game = room.AddComponent<DistributeCubes>();
     room.AddComponent<AudioSource>();
     room.AddComponent<RoomRotation>();
-    room.AddComponent<WorldRecordRetriever>();
+    game.recordsUrl = address + "exec";
+    room.AddComponent<WorldRecordRetriever>().url = game.recordsUrl + "?mode=retrieve";
     game.Room = room.transform;
     game.currentLevel = 1;
     var player = game.player = new GameObject("Player") { tag = "Player" };
@@ -54,7 +55,7 @@ public static class Example {
 
   // Each line is held for one frame, or for as many frames as a leading number says.
   public static void Main(string[] args) {
-    var game = Build();
+    var game = args.Length > 0 ? Build(args[0]) : Build();
     string line;
     while (!Application.quit && (line = Console.ReadLine()) != null) {
       var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -62,6 +63,7 @@ public static class Example {
       for (int i = 0; i < Math.Max(count, 1) && !Application.quit; i++) {
         Input.Set(words.Skip(count > 0 ? 1 : 0));
         Engine.RunFrame();
+        Thread.Sleep(1000 / 60);
       }
       var p = game.player.transform.position;
       Console.WriteLine($"{game.levelText.text} | {game.timerText.text} | coins {game.coinCount}/{game.coinTotal} | player {p.x:0.00} {p.y:0.00}");

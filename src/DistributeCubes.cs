@@ -54,6 +54,8 @@ public class DistributeCubes : MonoBehaviour {
 
   bool hWasZero;
 
+  public string recordsUrl = "https://script.google.com/macros/s/SCRIPT_ID_PLACEHOLDER/exec";
+
   float pbForLevel;
   float wrForLevel;
   bool setPB;
@@ -214,7 +216,7 @@ public class DistributeCubes : MonoBehaviour {
       
       // New level record?
       if (wrForLevel == 0.0f || (levelTimer<wrForLevel)) {
-	string url = "https://script.google.com/macros/s/SCRIPT_ID_PLACEHOLDER/exec?mode=submit&level="+currentLevel+"&score="+levelTimer;
+	string url = recordsUrl+"?mode=submit&level="+currentLevel+"&score="+levelTimer;
 
         WWW w = new WWW(url);
 

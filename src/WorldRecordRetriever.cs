@@ -3,7 +3,7 @@ using System.Collections;
 
 public class WorldRecordRetriever : MonoBehaviour {
 
-  string url = "https://script.google.com/macros/s/SCRIPT_ID_PLACEHOLDER/exec?mode=retrieve";
+  public string url = "https://script.google.com/macros/s/SCRIPT_ID_PLACEHOLDER/exec?mode=retrieve";
 
   IEnumerator Start () {
     

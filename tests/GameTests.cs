@@ -1,5 +1,9 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static UnityEngine.Component;
 
 // The example's scene, run frame by frame; one test a job.
 public class GameTests {
@@ -15,9 +19,43 @@ public class GameTests {
     }
   }
 
-  static string layout() => string.Join(" ", MonoBehaviour.FindObjectsOfType<MeshRenderer>().Select(m => m.gameObject.name + m.transform.position));
+  static string layout() => string.Join(" ", FindObjectsOfType<MeshRenderer>().Select(m => m.gameObject.name + m.transform.position));
 
   int count(string text) => output.ToString().Split(text).Length - 1;
+
+  float clear(int wait) {
+    frames(wait);
+    foreach (var coin in FindObjectsOfType<CoinCollect>()) coin.OnTriggerEnter(game.player.GetComponent<Collider>());
+    frames(1);
+    return game.levelTimer;
+  }
+
+  static void until(Func<bool> done) {
+    for (int i = 0; i < 200 && !done(); i++) {
+      frames(1);
+      Thread.Sleep(10);
+    }
+  }
+
+  static string freeAddress() {
+    var probe = new TcpListener(IPAddress.Loopback, 0);
+    probe.Start();
+    int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+    probe.Stop();
+    return $"http://127.0.0.1:{port}/";
+  }
+
+  static string get(string url) => new HttpClient().GetStringAsync(url).Result;
+
+  // The records stand-in on a free port, once it answers.
+  static string startRecords() {
+    var address = freeAddress();
+    Task.Run(() => Assembly.Load("RecordServer").EntryPoint.Invoke(null, [new[] { address }]));
+    until(() => {
+      try { return get(address + "exec?mode=retrieve") == ""; } catch { return false; }
+    });
+    return address;
+  }
 
   [Fact]
   public void LevelLayoutFollowsFromItsNumber() {
@@ -35,7 +73,7 @@ public class GameTests {
     frames(2);
     int coins = game.coinCount, total = game.coinTotal;
     GameObject place(GameObject prototype, float x, float y) {
-      var made = MonoBehaviour.Instantiate(prototype, new Vector3(x, y, 20), Quaternion.identity);
+      var made = Instantiate(prototype, new Vector3(x, y, 20), Quaternion.identity);
       made.transform.parent = game.Room;
       return made;
     }
@@ -94,26 +132,21 @@ public class GameTests {
   }
 
   [Fact]
-  public void TimesShowPrettyAndInTheLevelText() {
-    Assert.Equal("1:05", DistributeCubes.prettyTime(65.25f, true));
-    Assert.Equal("-:--.--", DistributeCubes.prettyTime(float.NaN));
-    PlayerPrefs.SetFloat("PB1", 65.25f);
-    PlayerPrefs.SetFloat("WR1", 61);
-    frames(1);
-    Assert.Equal("Level 1 - PB: 1:05.25 - WR: 1:01.00", game.levelText.text);
+  public void TimesShowPretty() {
+    Assert.Equal(("1:05.25", "1:05", "-:--.--"), (DistributeCubes.prettyTime(65.25f), DistributeCubes.prettyTime(65.25f, true), DistributeCubes.prettyTime(float.NaN)));
   }
 
   [Fact]
   public void MeshInFrontOfThePlaneIsHidden() {
     frames(2);
-    var cubes = MonoBehaviour.FindObjectsOfType<Unobscurer>();
+    var cubes = FindObjectsOfType<Unobscurer>();
     Assert.Contains(cubes, c => c.transform.position.z < -0.1f);
     Assert.All(cubes, c => Assert.Equal(c.transform.position.z >= -0.1f, c.GetComponent<MeshRenderer>().enabled));
   }
 
   [Fact]
   public void SpentRippleIsDestroyed() {
-    var ripple = MonoBehaviour.Instantiate(game.normalRippleProto);
+    var ripple = Instantiate(game.normalRippleProto);
     frames(50);
     Assert.True(ripple);
     frames(20);
@@ -124,7 +157,7 @@ public class GameTests {
   public void PlayerRunsFallsAndJumpsOnlyFromACube() {
     var body = game.player.GetComponent<Rigidbody>();
     game.player.transform.position = new Vector3(20, 22, 0);
-    MonoBehaviour.Instantiate(game.cubePrototype, new Vector3(20, 20, 0), Quaternion.identity);
+    Instantiate(game.cubePrototype, new Vector3(20, 20, 0), Quaternion.identity);
     frames(1, "Jump", "Horizontal=1");
     Assert.Equal((4f, true), (body.velocity.x, body.velocity.y < 0));
     frames(40);
@@ -138,12 +171,12 @@ public class GameTests {
   public void TakingCoinsPlaysTheNextSoundAndARipple() {
     game.player.transform.position = new Vector3(20, 20, 0);
     frames(2);
-    foreach (var coin in MonoBehaviour.FindObjectsOfType<CoinCollect>().Take(2)) {
-      int ripples = MonoBehaviour.FindObjectsOfType<ParticleSystem>().Length;
+    foreach (var coin in FindObjectsOfType<CoinCollect>().Take(2)) {
+      int ripples = FindObjectsOfType<ParticleSystem>().Length;
       coin.transform.position = game.player.transform.position;
       frames(1);
       Assert.False(coin.gameObject);
-      Assert.Equal(ripples + 1, MonoBehaviour.FindObjectsOfType<ParticleSystem>().Length);
+      Assert.Equal(ripples + 1, FindObjectsOfType<ParticleSystem>().Length);
     }
     Assert.Equal((game.coinTotal - 2, 1, 1), (game.coinCount, count("sound: coin1"), count("sound: coin2")));
   }
@@ -151,17 +184,11 @@ public class GameTests {
   [Fact]
   public void ClearingALevelKeepsTheBetterTimeAndMovesOn() {
     var yellow = new Color(1, 1, 0.5f, 1);
-    float clear(int wait) {
-      frames(wait);
-      foreach (var coin in MonoBehaviour.FindObjectsOfType<CoinCollect>()) coin.OnTriggerEnter(game.player.GetComponent<Collider>());
-      frames(1);
-      return game.levelTimer;
-    }
     float best = clear(180);
     var shown = DistributeCubes.prettyTime(best);
     Assert.True(game.cleared && best > 0);
     Assert.Equal(1, count("sound: lastCoin"));
-    Assert.Contains(MonoBehaviour.FindObjectsOfType<ParticleSystem>(), p => p.gameObject.name == "FinishRipple(Clone)");
+    Assert.Contains(FindObjectsOfType<ParticleSystem>(), p => p.gameObject.name == "FinishRipple(Clone)");
     Assert.Equal((shown, yellow), (game.timerText.text, game.timerText.color));
     Assert.Equal(("Level 1 - PB: " + shown + " - WR: " + shown, yellow), (game.levelText.text, game.levelText.color));
     frames(180);
@@ -178,5 +205,32 @@ public class GameTests {
     game.player.GetComponent<ProtoMovement>().ResetPosition();
     var body = game.player.GetComponent<Rigidbody>();
     Assert.Equal((Vector3.zero, Vector3.zero, false), (game.player.transform.position, body.velocity, game.player.activeSelf));
+  }
+
+  [Fact]
+  public void FetchedRecordsShowButZeroAndUnreachableLeaveThemAsTheyWere() {
+    var address = startRecords();
+    get(address + "exec?mode=submit&level=1&score=9.5");
+    get(address + "exec?mode=submit&level=2&score=0");
+    game = Example.Build(address);
+    PlayerPrefs.SetFloat("WR2", 5);
+    until(() => PlayerPrefs.GetFloat("WR1", 0) > 0);
+    frames(1, "Reset");
+    Assert.Equal(("Level 1 - WR: 0:09.50", 5f), (game.levelText.text, PlayerPrefs.GetFloat("WR2", 0)));
+    game = Example.Build(freeAddress());
+    PlayerPrefs.SetFloat("WR1", 7);
+    until(() => false);
+    Assert.Equal(7, PlayerPrefs.GetFloat("WR1", 0));
+  }
+
+  [Fact]
+  public void NewRecordIsSentAndFetchedBack() {
+    var address = startRecords();
+    game = Example.Build(address);
+    float time = clear(120);
+    until(() => get(address + "exec?mode=retrieve") == "1:" + time);
+    game = Example.Build(address);
+    until(() => PlayerPrefs.GetFloat("WR1", 0) > 0);
+    Assert.Equal(time, PlayerPrefs.GetFloat("WR1", 0));
   }
 }

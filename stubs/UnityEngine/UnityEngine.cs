@@ -16,7 +16,7 @@ public record struct Vector3(float x, float y, float z) {
   public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
   public static Vector3 operator *(Vector3 a, float f) => new(a.x * f, a.y * f, a.z * f);
 }
-public struct Quaternion { public float x, y, z, w; public static Quaternion identity => new() { w = 1 }; }
+public struct Quaternion { public float w; public static Quaternion identity => new() { w = 1 }; }
 public record struct Color(float r, float g, float b, float a) { public static Color white => new(1, 1, 1, 1); }
 
 public static class Mathf { public static int FloorToInt(float f) => (int)Math.Floor(f); }
@@ -61,7 +61,7 @@ public class GameObject {
   public void SetActive(bool value) => activeSelf = value;
   internal bool dead => gone || transform.parent != null && transform.parent.gameObject.dead;
   internal bool live => activeSelf && !dead;
-  public static GameObject FindGameObjectWithTag(string tag) => all.Find(g => g.tag == tag && g.live);
+  public static GameObject FindGameObjectWithTag(string tag) => all.Find(g => g.tag == tag);
   public static implicit operator bool(GameObject g) => g != null && !g.dead;
 }
 
@@ -76,7 +76,7 @@ public class Component {
   internal void send(string method, object value, bool upwards = false, bool require = false) {
     bool got = false;
     for (var t = transform; t != null; t = upwards ? t.parent : null)
-      foreach (var c in t.gameObject.parts.ToList())
+      foreach (var c in t.gameObject.parts)
         if (c.GetType().GetMethod(method, Any) is { } m) {
           m.Invoke(c, m.GetParameters().Length == 0 ? null : [value]);
           got = true;
@@ -112,7 +112,12 @@ public class Camera : Component {
   public bool orthographic;
   public static Camera main => GameObject.FindGameObjectWithTag("MainCamera")?.GetComponent<Camera>();
 }
-public class WWW { public string text = ""; public bool isDone = true; public WWW(string url) { } }
+public class WWW(string url) {
+  static HttpClient http = new();
+  Task<string> request = http.GetStringAsync(url);
+  public bool isDone => request.IsCompleted;
+  public string text => request.IsCompletedSuccessfully ? request.Result : "";
+}
 
 public static class Physics {
   public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) =>
@@ -138,8 +143,7 @@ public static class Engine {
     GameObject.all.Clear();
     PlayerPrefs.all.Clear();
     Input.Set([]);
-    Time.time = 0;
-    Application.quit = false;
+    (Time.time, Application.quit) = (0, false);
   }
   public static void RunFrame() {
     var behaviours = Component.FindObjectsOfType<MonoBehaviour>();
