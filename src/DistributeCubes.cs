@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -216,7 +217,7 @@ public class DistributeCubes : MonoBehaviour {
       
       // New level record?
       if (wrForLevel == 0.0f || (levelTimer<wrForLevel)) {
-	string url = recordsUrl+"?mode=submit&level="+currentLevel+"&score="+levelTimer;
+	string url = recordsUrl+"?mode=submit&level="+currentLevel+"&score="+levelTimer.ToString(CultureInfo.InvariantCulture);
 
         WWW w = new WWW(url);
 

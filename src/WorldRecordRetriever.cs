@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using System.Globalization;
 
 public class WorldRecordRetriever : MonoBehaviour {
 
@@ -21,7 +22,7 @@ public class WorldRecordRetriever : MonoBehaviour {
       if (halves.Length==2 && halves[1].Length > 0) {
 
 	string key = "WR" + halves[0];
-	float val = float.Parse(halves[1]);
+	float val; float.TryParse(halves[1], NumberStyles.Float, CultureInfo.InvariantCulture, out val);
 	if (val > 0.0f) {
           PlayerPrefs.SetFloat(key, val);
 	}

@@ -1,6 +1,8 @@
 // A stand-in of the world-records web service: keeps each level's best time in memory, on the address given.
+using System.Globalization;
 using System.Net;
 
+CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 var best = new SortedDictionary<int, float>();
 var listener = new HttpListener();
 listener.Prefixes.Add(args[0]);

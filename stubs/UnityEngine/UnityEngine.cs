@@ -5,7 +5,7 @@ using System.Reflection;
 namespace UnityEngine;
 
 public enum KeyCode { BackQuote, Escape }
-public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+public enum SendMessageOptions { DontRequireReceiver }
 public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
 public record struct Vector2(float x, float y);
 public record struct Vector3(float x, float y, float z) {
@@ -70,18 +70,13 @@ public class Component {
   public GameObject gameObject;
   public Transform transform => gameObject.transform;
   public T GetComponent<T>() => gameObject.GetComponent<T>();
-  public void SendMessage(string method) => send(method, null, false, true);
-  public void SendMessageUpwards(string method, SendMessageOptions options) => SendMessageUpwards(method, null, options);
-  public void SendMessageUpwards(string method, object value, SendMessageOptions options) => send(method, value, true, options == SendMessageOptions.RequireReceiver);
-  internal void send(string method, object value, bool upwards = false, bool require = false) {
-    bool got = false;
+  public void SendMessage(string method) => send(method, null);
+  public void SendMessageUpwards(string method, SendMessageOptions options) => send(method, null, true);
+  public void SendMessageUpwards(string method, object value, SendMessageOptions options) => send(method, value, true);
+  internal void send(string method, object value, bool upwards = false) {
     for (var t = transform; t != null; t = upwards ? t.parent : null)
       foreach (var c in t.gameObject.parts)
-        if (c.GetType().GetMethod(method, Any) is { } m) {
-          m.Invoke(c, m.GetParameters().Length == 0 ? null : [value]);
-          got = true;
-        }
-    if (!got && require) Debug.Log("SendMessage " + method + " has no receiver!");
+        if (c.GetType().GetMethod(method, Any) is { } m) m.Invoke(c, m.GetParameters().Length == 0 ? null : [value]);
   }
   public static void Destroy(GameObject g) => g.gone = true;
   public static GameObject Instantiate(GameObject original) => Instantiate(original, original.transform.position, original.transform.rotation);
