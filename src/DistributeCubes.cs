@@ -200,7 +200,6 @@ public class DistributeCubes : MonoBehaviour {
       if (soundIndex>=coinSounds.Length) {
 	soundIndex = 0;
       }
-      GameObject player = GameObject.FindGameObjectWithTag("Player");
       // Instantiate a new particle.
       Instantiate(normalRippleProto, new Vector3(posat.x, posat.y, -7.0f), Quaternion.identity);
     }
@@ -209,7 +208,6 @@ public class DistributeCubes : MonoBehaviour {
       cleared = true;
       (GetComponent<AudioSource>()).PlayOneShot(lastCoinSound);
 
-      GameObject player = GameObject.FindGameObjectWithTag("Player");
       // Instantiate a new particle.
       Instantiate(finishRippleProto, new Vector3(posat.x,posat.y,-7.0f), Quaternion.identity);
 
@@ -219,7 +217,7 @@ public class DistributeCubes : MonoBehaviour {
       if (wrForLevel == 0.0f || (levelTimer<wrForLevel)) {
 	string url = recordsUrl+"?mode=submit&level="+currentLevel+"&score="+levelTimer.ToString(CultureInfo.InvariantCulture);
 
-        WWW w = new WWW(url);
+        new WWW(url);
 
 	PlayerPrefs.SetFloat("WR"+currentLevel.ToString(), levelTimer);
 	wrForLevel = levelTimer;
