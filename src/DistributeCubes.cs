@@ -67,12 +67,12 @@ public class DistributeCubes : MonoBehaviour {
     }
     int minute = Mathf.FloorToInt(time/60);
     int second = Mathf.FloorToInt(time-minute*60);
-    int deciseconds = Mathf.FloorToInt((time-minute*60-second)*100);
+    int centiseconds = Mathf.FloorToInt((time-minute*60-second)*100);
     string result;
     if (brief) {
       result = string.Format("{0}:{1:D2}", minute, second);
     } else {
-      result = string.Format("{0}:{1:D2}.{2:D2}", minute, second, deciseconds);
+      result = string.Format("{0}:{1:D2}.{2:D2}", minute, second, centiseconds);
     }
     return result;
   }
