@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using static UnityEngine.Component;
 
-// The example's scene, run frame by frame; one test a job.
+// The example's scene, run frame by frame.
 public class GameTests {
   DistributeCubes game = Example.Build();
   StringWriter output = new();
